@@ -80,6 +80,19 @@ namespace GalraZo.Tests
         }
 
         [Fact]
+        public void SocketDataRecord_EncodingSkipsAColumnItCannotWrite()
+        {
+            DataTable table = new DataTable();
+            table.Columns.Add("Missing", typeof(string));
+            table.Columns.Add("Volume", typeof(int));
+            byte[] buffer = new SocketDataRecord(table.Rows.Add(DBNull.Value, 3), 0).GetBuffer();
+
+            SocketDataRecord decoded = Decode(buffer, 4, buffer.Length - 4);
+            Assert.Equal(3, decoded["volume"]);
+            Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => decoded["missing"]);
+        }
+
+        [Fact]
         public void SocketDataRecord_MalformedBufferKeepsTheFieldsReadBeforeTheFault()
         {
             byte[] buffer = new SocketDataRecord(EveryTypeRow(), 0).GetBuffer();

@@ -358,12 +358,13 @@ namespace GalraZo.DataAccess
                             RecordBuffer[1] = temparray;
                         }
                     }
-                    ColumnBuffers.Add(ColumnBuffer);
-                    RecordBuffers.Add(RecordBuffer);
                     // This adds up every column's header and body bytes. For example, an int
-                    // column with a 2-byte name adds 4+2+5+4 = 15.
+                    // column with a 2-byte name adds 4+2+5+4 = 15. A value of no written type
+                    // (DBNull) throws here, before its empty buffers are kept for GetBuffer.
                     _length = _length + (ColumnBuffer[0].Length) + (RecordBuffer[0].Length) + (ColumnBuffer[1].Length) +
                               (RecordBuffer[1].Length);
+                    ColumnBuffers.Add(ColumnBuffer);
+                    RecordBuffers.Add(RecordBuffer);
                     // Only columns that were encoded without error move the position counter
                     // forward.
                     i++;
