@@ -43,6 +43,16 @@ namespace GalraZo.Tests
         }
 
         [Fact]
+        public void QueuedPlainCommands_ReachTheDatabase_PastOneThatFails()
+        {
+            StandIn.Empty("TradeProduct");
+            _access.AddQuery("INSERT INTO NoSuchTable VALUES (1)");
+            _access.AddQuery("INSERT INTO TradeProduct (InvestorId, ProductId) VALUES ('inv9', 'cu')");
+
+            Assert.True(StandIn.Eventually(() => Products("inv9") == 1));
+        }
+
+        [Fact]
         public void ARefusedQuery_GivesNullAndRaisesOnDataBaseDisconnected()
         {
             StandIn.Empty();

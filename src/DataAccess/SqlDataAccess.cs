@@ -28,14 +28,15 @@ namespace GalraZo.DataAccess
         private readonly object _lockObj = new object();
         private readonly object _sqllockobj = new object();
         private readonly AutoResetEvent _exitEvent = new AutoResetEvent(false);
+        private readonly AutoResetEvent _exitProcEvent = new AutoResetEvent(false);
         private readonly List<AppDomain> _domainList = new List<AppDomain>();
 
         public static event EventHandler OnDataBaseConnected = null;
         public static event EventHandler OnDataBaseDisconnected = null;
 
         /// <summary>
-        /// Construction hands this object to the thread pool, whose ThreadProc runs only the
-        /// parameterized queue worker.
+        /// Construction hands this object to the thread pool, whose ThreadProc runs the
+        /// parameterized queue worker and starts the plain-command one.
         /// </summary>
         protected SqlDataAccess()
         {
@@ -132,14 +133,14 @@ namespace GalraZo.DataAccess
             _exitEvent.Set();
         }
         /// <summary>
-        /// Worker for the plain-command queue; ThreadProc does not call it, so _queueItems is only
-        /// filled here.
+        /// Worker for the plain-command queue, on a thread that ThreadProc starts. It signals
+        /// _exitProcEvent when it stops.
         /// </summary>
         private void ExecuteProc()
         {
             if (_exit)
             {
-                _exitEvent.Set();//设置事件执行, 等待退出
+                _exitProcEvent.Set();//设置事件执行, 等待退出
                 return;
             }
             _exit = false;
@@ -171,13 +172,13 @@ namespace GalraZo.DataAccess
                 }
                 lock (_sqllockobj)
                 {
-                    // Unlike the parameterized path, an exception here is not caught and ends the
-                    // loop without setting _exitEvent.
-                    DBFacade.GetInstance().ExecuteNonQuery(item.SqlCommand);
+                    // Through the immediate ExecuteNonQuery, which logs a failing command, so the
+                    // loop goes on.
+                    ExecuteNonQuery(item.SqlCommand);
 
                 }
             }
-            _exitEvent.Set();
+            _exitProcEvent.Set();
         }
         /// <summary>
         /// 将参数类型转换为规定的Sql参数类型
@@ -348,9 +349,9 @@ namespace GalraZo.DataAccess
                 {
                     _exit = true;
                 }
-                // Blocks until the worker sets _exitEvent; this returns only if the worker has run
-                // or is running.
-                _exitEvent.WaitOne();
+                // Blocks until both workers have stopped; this returns only if they have run or
+                // are running.
+                WaitHandle.WaitAll(new WaitHandle[] { _exitEvent, _exitProcEvent });
                 lock (_lockObj)
                 {
                     // Pending parameterized commands are run synchronously, then left in the
@@ -380,6 +381,9 @@ namespace GalraZo.DataAccess
 
         public void ThreadProc(object state)
         {
+            Thread plainWorker = new Thread(ExecuteProc);
+            plainWorker.IsBackground = true;
+            plainWorker.Start();
             ExecuteParameterProc();
         }
 
