@@ -235,8 +235,10 @@ namespace GalraZo.Tests
             trade.ClosedTradeId = "101";
             trade.ClosedTradeVolume = 1;
             _db.InsertTodayUserTrade(trade, "u2", 1);
-            _db.InsertTodayUserTrade(Lot("u1", "202", StandIn.Today, StandIn.Today), "u2", 2);
-            Assert.True(StandIn.Eventually(() => _db.QueryTodayUserTrade("inv1", "u2").Count == 2));
+            Trade other = Lot("u1", "202", StandIn.Today, StandIn.Today);
+            _db.InsertTodayUserTrade(other, "u2", 2);
+            _db.UpdateTodayUserTrade(other, "u2", 5);
+            Assert.True(StandIn.Eventually(() => _db.QueryTodayUserTrade("inv1", "u2").Any(t => t.TradeID == "202" && t.Volume == 5)));
 
             Trade stored = _db.QueryTodayUserTrade("inv1", "u2", StandIn.Today).Single(t => t.TradeID == "201");
             Assert.Equal(1, stored.Volume);

@@ -1218,6 +1218,21 @@ namespace GalraZo.DataAccess
         /// <param name="pTrade"></param>
         public void UpdateTodayUserTrade(Trade pTrade, string userId, int volume)
         {
+            string sql =
+               "UPDATE [TTodayUserTrade] SET Volume=@Volume where UserID=@UserID and TradeID=@TradeID and TradingDay=@TradingDay";
+            DataBaseParameter[] paramsters =
+                                      {
+                                          new DataBaseParameter(
+                                              "@Volume", volume),
+                                          new DataBaseParameter(
+                                              "@UserID", userId),
+                                          new DataBaseParameter(
+                                              "@TradeID", pTrade.TradeID),
+                                          new DataBaseParameter(
+                                              "@TradingDay", pTrade.TradingDay)
+                                      };
+            // Queued like the insert, so it runs after the insert of the row it changes.
+            _dataAccess.AddQuery(sql, paramsters);
         }
 
         /// <summary>删除当日成交信息
