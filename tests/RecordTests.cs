@@ -80,6 +80,18 @@ namespace GalraZo.Tests
         }
 
         [Fact]
+        public void SocketDataRecord_WritesARowIntoTheCallersBufferInTheSameLayout()
+        {
+            byte[] buffer = new byte[1024];
+            SocketDataRecord written = new SocketDataRecord(EveryTypeRow(), buffer);
+            int length = written.GetLength() - 4;
+
+            AssertEveryType(written);
+            AssertEveryType(new SocketDataRecord(buffer, length));
+            Assert.Equal(new SocketDataRecord(EveryTypeRow(), 0).GetBuffer().Skip(4), buffer.Take(length));
+        }
+
+        [Fact]
         public void SocketDataRecord_EncodingSkipsAColumnItCannotWrite()
         {
             DataTable table = new DataTable();

@@ -377,33 +377,29 @@ namespace GalraZo.DataAccess
         }
 
         /// <summary>
-        /// Writes the fields straight into the caller's buffer, which must be large enough. The
-        /// shared index i tracks both the write offset and the column count.
+        /// Writes the fields straight into the caller's buffer, from its start, in the layout the
+        /// byte[] constructor reads; the buffer must be large enough. i is the write offset and
+        /// column the column count. GetLength is then the bytes written plus 4.
         /// </summary>
         public SocketDataRecord(DataRow dbDataRecord, byte[] buffer)
         {
             DataTable dt = dbDataRecord.Table;
             int i = 0;
+            int column = 0;
             foreach (DataColumn dataClumn in dt.Columns)
             {
                 try
                 {
-                    _dataIntRow[i] = dbDataRecord[dataClumn];
+                    _dataIntRow[column] = dbDataRecord[dataClumn];
                     _dataStringRow[dataClumn.ColumnName.ToLower()] = dbDataRecord[dataClumn];
                     ColumnBuffer = new byte[2][];
                     RecordBuffer = new byte[2][];
                     if (dbDataRecord[dataClumn] is Int32)
                     {
                         var clobuffer = ConvertToBinary.ConvertToBytes(dataClumn.ColumnName.ToLower());
-                        var clobufferLength = ConvertToBinary.ConvertToBytes(clobuffer.Length);
-                        buffer[i++] = clobuffer[0];
-                        buffer[i++] = clobuffer[1];
-                        buffer[i++] = clobuffer[2];
-                        buffer[i++] = clobuffer[3];
-                        for (var j = 0; j < clobufferLength.Length; j++)
-                        {
-                            buffer[i++] = (clobufferLength[j]);
-                        }
+                        ColumnBuffer[0] = ConvertToBinary.ConvertToBytes(clobuffer.Length);
+                        ColumnBuffer[1] = clobuffer;
+                        i = WriteColumnName(buffer, i, ColumnBuffer);
                         var tempint = Convert.ToInt32(dbDataRecord[dataClumn]);
                         var tempbuffer = ConvertToBinary.ConvertToBytes(4);
                         buffer[i++] = (tempbuffer[0]);
@@ -420,15 +416,9 @@ namespace GalraZo.DataAccess
                     if (dbDataRecord[dataClumn] is decimal)
                     {
                         var clobuffer = ConvertToBinary.ConvertToBytes(dataClumn.ColumnName.ToLower());
-                        var clobufferLength = ConvertToBinary.ConvertToBytes(clobuffer.Length);
-                        buffer[i++] = (clobuffer[0]);
-                        buffer[i++] = (clobuffer[1]);
-                        buffer[i++] = (clobuffer[2]);
-                        buffer[i++] = (clobuffer[3]);
-                        for (var j = 0; j < clobufferLength.Length; j++)
-                        {
-                            buffer[i++] = (clobufferLength[j]);
-                        }
+                        ColumnBuffer[0] = ConvertToBinary.ConvertToBytes(clobuffer.Length);
+                        ColumnBuffer[1] = clobuffer;
+                        i = WriteColumnName(buffer, i, ColumnBuffer);
                         var tempint = Convert.ToDecimal(dbDataRecord[dataClumn]);
                         var tempbuffer = ConvertToBinary.ConvertToBytes(16);
                         buffer[i++] = (tempbuffer[0]);
@@ -447,6 +437,7 @@ namespace GalraZo.DataAccess
                         var clobuffer = ConvertToBinary.ConvertToBytes(dataClumn.ColumnName.ToLower());
                         ColumnBuffer[0] = ConvertToBinary.ConvertToBytes(clobuffer.Length);
                         ColumnBuffer[1] = clobuffer;
+                        i = WriteColumnName(buffer, i, ColumnBuffer);
                         var tempint = Convert.ToDouble(dbDataRecord[dataClumn]);
                         var tempbuffer = ConvertToBinary.ConvertToBytes(8);
                         buffer[i++] = (tempbuffer[0]);
@@ -465,6 +456,7 @@ namespace GalraZo.DataAccess
                         var clobuffer = ConvertToBinary.ConvertToBytes(dataClumn.ColumnName.ToLower());
                         ColumnBuffer[0] = ConvertToBinary.ConvertToBytes(clobuffer.Length);
                         ColumnBuffer[1] = clobuffer;
+                        i = WriteColumnName(buffer, i, ColumnBuffer);
                         var tempstring = Convert.ToString(dbDataRecord[dataClumn]);
                         var buff = ConvertToBinary.ConvertToBytes(tempstring);
                         var buffers = ConvertToBinary.ConvertToBytes(buff.Length);
@@ -487,6 +479,7 @@ namespace GalraZo.DataAccess
                         var clobuffer = ConvertToBinary.ConvertToBytes(dataClumn.ColumnName.ToLower());
                         ColumnBuffer[0] = ConvertToBinary.ConvertToBytes(clobuffer.Length);
                         ColumnBuffer[1] = clobuffer;
+                        i = WriteColumnName(buffer, i, ColumnBuffer);
                         var tempbool = Convert.ToBoolean(dbDataRecord[dataClumn]);
                         var tempbuffer = ConvertToBinary.ConvertToBytes(1);
                         buffer[i++] = (tempbuffer[0]);
@@ -501,6 +494,7 @@ namespace GalraZo.DataAccess
                         var clobuffer = ConvertToBinary.ConvertToBytes(dataClumn.ColumnName.ToLower());
                         ColumnBuffer[0] = ConvertToBinary.ConvertToBytes(clobuffer.Length);
                         ColumnBuffer[1] = clobuffer;
+                        i = WriteColumnName(buffer, i, ColumnBuffer);
                         var tempint = Convert.ToDateTime(dbDataRecord[dataClumn]);
                         var tempbuffer = ConvertToBinary.ConvertToBytes(8);
                         buffer[i++] = (tempbuffer[0]);
@@ -519,6 +513,7 @@ namespace GalraZo.DataAccess
                         var clobuffer = ConvertToBinary.ConvertToBytes(dataClumn.ColumnName.ToLower());
                         ColumnBuffer[0] = ConvertToBinary.ConvertToBytes(clobuffer.Length);
                         ColumnBuffer[1] = clobuffer;
+                        i = WriteColumnName(buffer, i, ColumnBuffer);
                         var tempint = (TimeSpan)dbDataRecord[dataClumn];
                         var tempbuffer = ConvertToBinary.ConvertToBytes(8);
                         buffer[i++] = (tempbuffer[0]);
@@ -537,6 +532,7 @@ namespace GalraZo.DataAccess
                         var clobuffer = ConvertToBinary.ConvertToBytes(dataClumn.ColumnName.ToLower());
                         ColumnBuffer[0] = ConvertToBinary.ConvertToBytes(clobuffer.Length);
                         ColumnBuffer[1] = clobuffer;
+                        i = WriteColumnName(buffer, i, ColumnBuffer);
                         var temp = (Guid)dbDataRecord[dataClumn];
                         var temparray = temp.ToByteArray();
                         var buffers = ConvertToBinary.ConvertToBytes(temparray.Length);
@@ -545,9 +541,9 @@ namespace GalraZo.DataAccess
                         buffer[i++] = (buffers[2]);
                         buffer[i++] = (buffers[3]);
                         buffer[i++] = (6);
-                        for (var j = 0; j < clobuffer.Length; j++)
+                        for (var j = 0; j < temparray.Length; j++)
                         {
-                            buffer[i++] = (clobuffer[j]);
+                            buffer[i++] = (temparray[j]);
                         }
                     }
                     if (dbDataRecord[dataClumn] is long)
@@ -555,6 +551,7 @@ namespace GalraZo.DataAccess
                         var clobuffer = ConvertToBinary.ConvertToBytes(dataClumn.ColumnName.ToLower());
                         ColumnBuffer[0] = ConvertToBinary.ConvertToBytes(clobuffer.Length);
                         ColumnBuffer[1] = clobuffer;
+                        i = WriteColumnName(buffer, i, ColumnBuffer);
                         var temp = Convert.ToInt64(dbDataRecord[dataClumn]);
                         var tempbuffer = ConvertToBinary.ConvertToBytes(8);
                         buffer[i++] = (tempbuffer[0]);
@@ -573,6 +570,7 @@ namespace GalraZo.DataAccess
                         var clobuffer = ConvertToBinary.ConvertToBytes(dataClumn.ColumnName.ToLower());
                         ColumnBuffer[0] = ConvertToBinary.ConvertToBytes(clobuffer.Length);
                         ColumnBuffer[1] = clobuffer;
+                        i = WriteColumnName(buffer, i, ColumnBuffer);
                         var temparray = (byte[])dbDataRecord[dataClumn];
                         var buffers = ConvertToBinary.ConvertToBytes(temparray.Length);
                         buffer[i++] = (buffers[0]);
@@ -588,17 +586,24 @@ namespace GalraZo.DataAccess
                             }
                         }
                     }
-                    ColumnBuffers.Add(ColumnBuffer);
-                    RecordBuffers.Add(RecordBuffer);
-                    _length = _length + (ColumnBuffer[0].Length) + (RecordBuffer[0].Length) + (ColumnBuffer[1].Length) +
-                              (RecordBuffer[1].Length);
-                    i++;
+                    _length = i;
+                    column++;
                 }
                 catch (Exception exs)
                 {
                     LogHelper.GetInstance().DealException(exs);
                 }
             }
+        }
+
+        /// <summary>
+        /// Writes a column's name length and name at offset i, and returns the offset after them.
+        /// </summary>
+        private static int WriteColumnName(byte[] buffer, int i, byte[][] columnBuffer)
+        {
+            columnBuffer[0].CopyTo(buffer, i);
+            columnBuffer[1].CopyTo(buffer, i + columnBuffer[0].Length);
+            return i + columnBuffer[0].Length + columnBuffer[1].Length;
         }
 
         /// <summary>
