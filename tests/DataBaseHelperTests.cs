@@ -263,15 +263,21 @@ namespace GalraZo.Tests
             _db.InsertTPositionTrades(Lot("u1", "302", StandIn.Today, StandIn.Today));
 
             Assert.Equal(new[] { "301", "302" }, TradingData.PositionDetails.Select(d => d.TradeID));
-            Assert.Equal("sys301", _db.QueryPositionTrade("u1", "301").OrderSysID);
+            Trade found = _db.QueryPositionTrade("u1", "301");
+            Assert.Equal("sys301", found.OrderSysID);
+            Assert.Equal(StandIn.Today, found.TradingDay);
             Assert.Null(_db.QueryPositionTrade("u1", "999").TradeID);
             Assert.Equal(StandIn.Today, _db.QueryPositionTrade("u1", "301", StandIn.Today).TradingDay);
             Assert.Null(_db.QueryPositionTrade("u1", "301", StandIn.DaysAgo(1)));
             Assert.Equal("301", _db.QueryPositionTrade("inv1", "u9", "cu2601", Buy, Open).TradeID);
             Assert.Null(_db.QueryPositionTrade("inv1", "u9", "cu2601", Sell, Open));
-            Assert.Equal("u1", _db.QueryPositionTradeById("inv1", "302", StandIn.Today).UserID);
+            found = _db.QueryPositionTradeById("inv1", "302", StandIn.Today);
+            Assert.Equal("u1", found.UserID);
+            Assert.Equal(StandIn.Today, found.TradingDay);
             Assert.Null(_db.QueryPositionTradeById("inv2", "302", StandIn.Today));
-            Assert.Equal("302", _db.QueryPositionTradeByOrderSysId("inv1", "u1", "sys302", StandIn.Today).TradeID);
+            found = _db.QueryPositionTradeByOrderSysId("inv1", "u1", "sys302", StandIn.Today);
+            Assert.Equal("302", found.TradeID);
+            Assert.Equal(StandIn.Today, found.TradingDay);
         }
 
         [Fact]

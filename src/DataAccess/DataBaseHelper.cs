@@ -1424,7 +1424,7 @@ namespace GalraZo.DataAccess
                ptrader.OrderLocalID = Convert.ToString(record["OrderLocalID"]);
                ptrader.TradeDate = Convert.ToString(record["TradeDate"]);
                ptrader.TradeTime = Convert.ToString(record["TradeTime"]);
-               ptrader.TradeDate = Convert.ToString(record["TradeDate"]);
+               ptrader.TradingDay = Convert.ToString(record["TradingDay"]);
                ptrader.SettlementID = Convert.ToInt32(record["SettlementID"]);
                ptrader.IsLoaclOrder = Convert.ToInt32(record["IsLoaclOrder"]);
 
@@ -1471,7 +1471,7 @@ namespace GalraZo.DataAccess
                ptrader.OrderLocalID = Convert.ToString(record["OrderLocalID"]);
                ptrader.TradeDate = Convert.ToString(record["TradeDate"]);
                ptrader.TradeTime = Convert.ToString(record["TradeTime"]);
-               ptrader.TradeDate = Convert.ToString(record["TradeDate"]);
+               ptrader.TradingDay = Convert.ToString(record["TradingDay"]);
                ptrader.SettlementID = Convert.ToInt32(record["SettlementID"]);
                ptrader.IsLoaclOrder = Convert.ToInt32(record["IsLoaclOrder"]);
 
@@ -1650,7 +1650,7 @@ namespace GalraZo.DataAccess
                 ptrader.OrderLocalID = Convert.ToString(record["OrderLocalID"]);
                 ptrader.TradeDate = Convert.ToString(record["TradeDate"]);
                 ptrader.TradeTime = Convert.ToString(record["TradeTime"]);
-                ptrader.TradeDate = Convert.ToString(record["TradeDate"]);
+                ptrader.TradingDay = Convert.ToString(record["TradingDay"]);
                 ptrader.SettlementID = Convert.ToInt32(record["SettlementID"]);
                 ptrader.IsLoaclOrder = Convert.ToInt32(record["IsLoaclOrder"]);
 
