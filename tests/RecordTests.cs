@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using GalraZo.DataAccess;
 using GalraZo.Definition;
 using GalraZo.Utilities;
@@ -57,6 +58,24 @@ namespace GalraZo.Tests
             // the collection is its own enumerator and rewinds at the end, so it can be walked twice
             Assert.Equal(2, rows.Cast<IDataRecordBase>().Count());
             Assert.Equal(2, rows.Cast<IDataRecordBase>().Count());
+        }
+
+        [Fact]
+        public void SqlDataCollection_BuildsSocketDataRecordsWhenDataRowTypeIs1()
+        {
+            FieldInfo setting = typeof(SqlDataCollection).GetField("datarowtype", BindingFlags.NonPublic | BindingFlags.Static);
+            object configured = setting.GetValue(null);
+            setting.SetValue(null, "1");
+            try
+            {
+                SqlDataCollection rows = new SqlDataCollection(EveryTypeRow().Table);
+                Assert.IsType<SocketDataRecord>(rows[0]);
+                Assert.Equal("铜 cu", rows[0]["NAME"]);
+            }
+            finally
+            {
+                setting.SetValue(null, configured);
+            }
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Reflection;
 using GalraZo.DataAccess;
 using GalraZo.Definition;
 using Xunit;
@@ -50,6 +51,28 @@ namespace GalraZo.Tests
             _access.AddQuery("INSERT INTO TradeProduct (InvestorId, ProductId) VALUES ('inv9', 'cu')");
 
             Assert.True(StandIn.Eventually(() => Products("inv9") == 1));
+        }
+
+        [Fact]
+        public void OnDataBaseConnected_IsRaisedByTheFirstCallThatSucceeds()
+        {
+            StandIn.Empty();
+            typeof(SqlDataAccess).GetField("_connected", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            int raised = 0;
+            EventHandler count = (sender, e) => raised++;
+            SqlDataAccess.OnDataBaseConnected += count;
+            try
+            {
+                _access.ExecuteDataTable("SELECT * FROM NoSuchTable");
+                Assert.Equal(0, raised);
+                _access.ExecuteScalar("SELECT 1", null);
+                _access.ExecuteDataTable("SELECT 1");
+                Assert.Equal(1, raised);
+            }
+            finally
+            {
+                SqlDataAccess.OnDataBaseConnected -= count;
+            }
         }
 
         [Fact]
