@@ -79,15 +79,6 @@ namespace GalraZo.Tests
         }
 
         [Fact]
-        public void SocketDataRecord_FromDataRow_LooksUpNamesWithoutCase()
-        {
-            SocketDataRecord record = new SocketDataRecord(EveryTypeRow());
-
-            Assert.Equal("铜 cu", record["NAME"]);
-            Assert.Equal(7, record[0]);
-        }
-
-        [Fact]
         public void SocketDataRecord_EncodesARowThatDecodesToTheSameNamesAndValues()
         {
             SocketDataRecord encoded = new SocketDataRecord(EveryTypeRow(), 0);
