@@ -96,17 +96,18 @@ namespace GalraZo.Tests
         }
 
         [Fact]
-        public void GetSuspendedOrders_LeavesOutAllTradedAndOtherDays()
+        public void GetSuspendedOrders_LeavesOutAllTradedCanceledAndOtherDays()
         {
             Order open = new Order { TradingDay = "20261213", OrderStatus = (CTPOrderStatusType)'3' };
             TradingData.AddOrder(open);
             TradingData.AddOrder(new Order { TradingDay = "20261213", OrderStatus = CTPOrderStatusType.AllTraded });
+            TradingData.AddOrder(new Order { TradingDay = "20261213", OrderStatus = CTPOrderStatusType.Canceled });
             TradingData.AddOrder(new Order { TradingDay = "20261212", OrderStatus = (CTPOrderStatusType)'3' });
 
             var suspended = TradingData.GetSuspendedOrders("20261213");
             Assert.Equal(new[] { open }, suspended);
             suspended.Clear();
-            Assert.Equal(3, TradingData._OrderCollection.Count);
+            Assert.Equal(4, TradingData._OrderCollection.Count);
         }
 
         [Fact]

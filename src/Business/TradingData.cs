@@ -328,14 +328,14 @@ namespace GalraZo.Business
         }
 
         /// <summary>
-        /// Any status other than AllTraded counts, so every unfinished order for the trading day is
-        /// included. The result is a new list, and removing from it leaves _OrderCollection
-        /// unchanged.
+        /// Any status other than AllTraded and Canceled counts, so every unfinished order for the
+        /// trading day is included. The result is a new list, and removing from it leaves
+        /// _OrderCollection unchanged.
         /// </summary>
         public static List<Order> GetSuspendedOrders(String tradingDay)
         {
             return new List<Order>(
-                _OrderCollection.Where(o => (o.TradingDay == tradingDay && !(o.OrderStatus == CTPOrderStatusType.AllTraded)))
+                _OrderCollection.Where(o => (o.TradingDay == tradingDay && !(o.OrderStatus == CTPOrderStatusType.AllTraded) && !(o.OrderStatus == CTPOrderStatusType.Canceled)))
                 );
         }
 

@@ -19,7 +19,8 @@ namespace GalraZo.CTPInterop
 
     public enum CTPOrderStatusType : byte
     {
-        AllTraded = (byte)'0'
+        AllTraded = (byte)'0',
+        Canceled = (byte)'5'
     }
 
     public enum CTPOrderType : byte
