@@ -55,9 +55,10 @@ namespace GalraZo.Tests
             Assert.IsType<SqlDataRecord>(rows[0]);
             Assert.Equal("al", rows[1]["Name"]);
             Assert.Equal(8, rows[1][0]);
-            // the collection is its own enumerator and rewinds at the end, so it can be walked twice
+            // each loop walks every row, after one that stopped early and inside another
+            Assert.Same(rows[0], rows.Cast<IDataRecordBase>().First());
             Assert.Equal(2, rows.Cast<IDataRecordBase>().Count());
-            Assert.Equal(2, rows.Cast<IDataRecordBase>().Count());
+            Assert.Equal(4, rows.Cast<IDataRecordBase>().SelectMany(row => rows.Cast<IDataRecordBase>()).Count());
         }
 
         [Fact]

@@ -8,8 +8,8 @@ using System.Configuration;
 namespace GalraZo.DataAccess
 {
     /// <summary>
-    /// The collection acts as its own enumerator, so all loops over one instance share the same
-    /// position.
+    /// The collection is also an enumerator, but each foreach takes its own enumerator over the
+    /// rows.
     /// </summary>
     [Serializable]
     public class SqlDataCollection : IDataCollectionBase, IEnumerator, IEnumerable
@@ -57,10 +57,9 @@ namespace GalraZo.DataAccess
             {
                 return _sqlDataRecord[index];
             }
-            // The index is ignored, and the value is appended to the end.
             set
             {
-                _sqlDataRecord.Add(value);
+                _sqlDataRecord[index] = value;
             }
         }
 
@@ -92,12 +91,11 @@ namespace GalraZo.DataAccess
         }
 
         /// <summary>
-        /// This returns the same instance rather than a new enumerator, so nested loops over one
-        /// collection interfere with each other.
+        /// A new enumerator each time, so loops over one collection do not share a position.
         /// </summary>
         public IEnumerator GetEnumerator()
         {
-            return this;
+            return _sqlDataRecord.GetEnumerator();
         }
     }
 }

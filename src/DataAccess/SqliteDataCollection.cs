@@ -8,7 +8,8 @@ using GalraZo.Definition;
 namespace GalraZo.DataAccess
 {
     /// <summary>
-    /// The collection is its own enumerator, so every foreach shares one position.
+    /// The collection is also an enumerator, but each foreach takes its own enumerator over the
+    /// rows.
     /// </summary>
     public class SqliteDataCollection : IDataCollectionBase, IEnumerator, IEnumerable
     {
@@ -65,12 +66,11 @@ namespace GalraZo.DataAccess
         }
 
         /// <summary>
-        /// Returns this same instance rather than a new enumerator, so a second enumeration needs
-        /// Reset first.
+        /// A new enumerator each time, so loops over one collection do not share a position.
         /// </summary>
         public IEnumerator GetEnumerator()
         {
-            return this;
+            return _sqliteDataRecord.GetEnumerator();
         }
     }
 }
