@@ -536,7 +536,7 @@ namespace GalraZo.DataAccess
                 // 根据用户查询最近的权益，添加到user对象
                 sql =
                string.Format(
-                   "select * from LastAccountSummaries where ClientID='{0}'", EscapeSql(user.UserID));
+                   "select * from LastAccountSummaries where ClientID='{0}'", EscapeSql(Convert.ToString(d["ClientID"])));
                 // Reusing dataBase is fine here because the outer foreach already holds its own
                 // enumerator over the first result.
                 dataBase =
@@ -837,7 +837,7 @@ namespace GalraZo.DataAccess
                 // 根据用户查询最近的权益，添加到user对象
                 sql =
                string.Format(
-                   "select * from LastAccountSummaries where ClientID='{0}'", EscapeSql(user.UserID));
+                   "select * from LastAccountSummaries where ClientID='{0}'", EscapeSql(Convert.ToString(d["ClientID"])));
                 // The outer foreach keeps its enumerator over the first result, so reassigning
                 // dataBase does not change the loop.
                 dataBase =
