@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using GalraZo.DataAccess;
 using GalraZo.Definition;
 using Xunit;
@@ -32,6 +33,7 @@ namespace GalraZo.Tests
                 access.AddQuery("INSERT INTO Lots VALUES (@Name, @Volume)", Row("queued", i));
             Assert.Equal(1L, access.ExecuteScalar("SELECT COUNT(*) FROM Lots WHERE Name='first'", null));
             access.Exit();
+            Assert.True(Task.Run(access.Dispose).Wait(5000));
 
             Assert.Contains(Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory), f => f.EndsWith("local.db"));
             Assert.Equal(50, access.ExecuteDataTable("SELECT * FROM Lots WHERE Name='queued'").Cast<IDataRecordBase>().Count());
@@ -52,7 +54,20 @@ namespace GalraZo.Tests
         }
 
         [Fact]
-        public void SqliteDataCollection_IndexesRowsAndEnumeratesOnceUntilReset()
+        public void QueuedWriteWithoutParameters_IsDropped_LaterWritesRun_AndExitAfterDisposeReturns()
+        {
+            SqLiteDataAccess access = OpenLocal("Lots");
+            access.AddQuery("INSERT INTO Lots VALUES ('none', 0)", null);
+            access.AddQuery("INSERT INTO Lots VALUES (@Name, @Volume)", Row("after", 1));
+
+            Assert.True(StandIn.Eventually(() => Equals(1L, access.ExecuteScalar("SELECT COUNT(*) FROM Lots WHERE Name='after'", null))));
+            Assert.True(Task.Run(access.Dispose).Wait(5000));
+            Assert.True(Task.Run(access.Exit).Wait(5000));
+            Assert.Empty(access.ExecuteDataTable("SELECT * FROM Lots WHERE Name='none'").Cast<IDataRecordBase>());
+        }
+
+        [Fact]
+        public void SqliteDataCollection_IndexesRowsAndEveryLoopWalksEveryRow()
         {
             SqLiteDataAccess access = OpenLocal("Lots");
             access.ExecuteNonQuery("INSERT INTO Lots VALUES ('a', 1)");
@@ -62,9 +77,8 @@ namespace GalraZo.Tests
 
             Assert.Equal("b", rows[1]["name"]);
             Assert.Equal(2, rows.Cast<IDataRecordBase>().Count());
-            Assert.Empty(rows.Cast<IDataRecordBase>());
-            rows.Reset();
             Assert.Equal(2, rows.Cast<IDataRecordBase>().Count());
+            Assert.Equal(4, rows.Cast<IDataRecordBase>().SelectMany(row => rows.Cast<IDataRecordBase>()).Count());
         }
     }
 }

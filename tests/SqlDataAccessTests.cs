@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using GalraZo.DataAccess;
 using GalraZo.Definition;
 using Xunit;
@@ -54,7 +55,7 @@ namespace GalraZo.Tests
         }
 
         [Fact]
-        public void OnDataBaseConnected_IsRaisedByTheFirstCallThatSucceeds()
+        public void OnDataBaseConnected_IsRaisedByTheFirstCallThatSucceeds_AndAgainAfterAFailure()
         {
             StandIn.Empty();
             typeof(SqlDataAccess).GetField("_connected", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
@@ -68,6 +69,10 @@ namespace GalraZo.Tests
                 _access.ExecuteScalar("SELECT 1", null);
                 _access.ExecuteDataTable("SELECT 1");
                 Assert.Equal(1, raised);
+                // raised again by the first success after a failure
+                _access.ExecuteScalar("SELECT * FROM NoSuchTable", null);
+                _access.ExecuteDataTable("SELECT 1");
+                Assert.Equal(2, raised);
             }
             finally
             {
@@ -103,7 +108,7 @@ namespace GalraZo.Tests
     public class SqlDataAccessExitTests
     {
         [Fact]
-        public void Exit_FlushesQueuedParameterizedWrites()
+        public void Exit_FlushesQueuedParameterizedWrites_AndDisposeAfterItReturns()
         {
             StandIn.Empty("TradeProduct");
             SqlDataAccess access = SqlDataAccess.GetInstance();
@@ -112,6 +117,7 @@ namespace GalraZo.Tests
                     new IDataBaseParameter[] { new Parameter("@Investor", "inv8"), new Parameter("@Product", "p" + i) });
 
             access.Exit();
+            Assert.True(Task.Run(access.Dispose).Wait(5000));
 
             Assert.Equal(200, access.ExecuteScalar("SELECT COUNT(*) FROM TradeProduct WHERE InvestorId='inv8'", null));
         }

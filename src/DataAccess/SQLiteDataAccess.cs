@@ -235,10 +235,13 @@ namespace GalraZo.DataAccess
         }
 
         /// <summary>
-        /// Builds one SQLiteParameter per entry, keeping the same order and names.
+        /// Builds one SQLiteParameter per entry, keeping the same order and names. A null array
+        /// stays null, and ExecuteParameterQuery then drops the item.
         /// </summary>
         private static SQLiteParameter[] Transfers(IDataBaseParameter[] parameters)
         {
+            if (parameters == null)
+                return null;
             SQLiteParameter[] contexts = new SQLiteParameter[parameters.Count()];
 
             int index = 0;
@@ -389,12 +392,15 @@ namespace GalraZo.DataAccess
 
         /// <summary>
         /// Only stops the worker and waits for it. Queued items are not run here and the connection
-        /// is not disposed here.
+        /// is not disposed here. After Exit it returns at once; it passes the worker's signal on
+        /// to a later Exit.
         /// </summary>
         public void Dispose()
         {
+            if (_isExited) return;
             _exit = true;
             _exitEvent.WaitOne();
+            _exitEvent.Set();
         }
     }
 }

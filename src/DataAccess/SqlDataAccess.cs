@@ -258,8 +258,8 @@ namespace GalraZo.DataAccess
                 {
                     SqlParameter[] sqlParameters = Transfers(parameters);
                     rValue = DBFacade.GetInstance().ExecuteScalar(sqlcommand, sqlParameters);
-                    // The first successful call after start raises OnDataBaseConnected once;
-                    // _connected is never reset, so a later reconnect raises no event.
+                    // The first successful call after start, or after a failure, raises
+                    // OnDataBaseConnected.
                     if (!_connected)
                     {
                         _connected = true;
@@ -273,6 +273,7 @@ namespace GalraZo.DataAccess
                     LogHelper.GetInstance().ExceptionLogger.Info(ex.Message);
                     // Every failed call raises OnDataBaseDisconnected, so it can fire repeatedly
                     // while the database is down.
+                    _connected = false;
                     if (OnDataBaseDisconnected != null) OnDataBaseDisconnected.Invoke(this, null);
                     return null;
                 }
@@ -317,6 +318,7 @@ namespace GalraZo.DataAccess
                 catch (Exception ex)
                 {
                     LogHelper.GetInstance().ExceptionLogger.Info(ex.Message);
+                    _connected = false;
                     if (OnDataBaseDisconnected != null) OnDataBaseDisconnected.Invoke(this, null);
                     return null;
                 }
@@ -389,12 +391,16 @@ namespace GalraZo.DataAccess
 
         /// <summary>
         /// Sets the flag without _lockObj and waits for the worker, but does not drain the queue as
-        /// Exit does.
+        /// Exit does. After Exit it returns at once; it passes the worker's signal on to a later
+        /// Exit.
         /// </summary>
         public void Dispose()
         {
+            if (_isExited)
+                return;
             _exit = true;
             _exitEvent.WaitOne();
+            _exitEvent.Set();
         }
     }
 }
