@@ -73,8 +73,8 @@ namespace GalraZo.DataAccess
 
         public bool MoveNext()
         {
-            // At the end, the position returns to 0, so the next foreach starts again from the
-            // first row.
+            // At the end, the position returns to 0, so the next walk by MoveNext starts again
+            // from the first row.
             if (_index == _sqlDataRecord.Count())
             {
                 _index = 0;
